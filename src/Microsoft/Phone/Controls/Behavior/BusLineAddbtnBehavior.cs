@@ -1,0 +1,41 @@
+using System.Windows;
+using System.Windows.Threading;
+using Microsoft.Phone.Controls;
+using System.Windows.Interactivity;
+using System.Windows.Controls;
+using SuzhouBus;
+using SuzhouBus.DataService;
+using SuzhouBus.BusWebService;
+
+namespace Microsoft.Phone.Controls.Behavior
+{
+    /// <summary>
+    /// Saves the BusLine bound to the button as a favourite, then hides the button so it cannot be
+    /// pressed twice.
+    /// </summary>
+    public class BusLineAddbtnBehavior : Behavior<Button>
+    {
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            this.AssociatedObject.Click += AssociatedObject_Click;
+        }
+
+        private void AssociatedObject_Click(object sender, RoutedEventArgs e)
+        {
+            var btn = sender as Button;
+            // The save and hide run in a later dispatcher pass rather than inside the Click
+            // handler itself.
+            btn.Dispatcher.BeginInvoke(() =>
+                {
+                    var bus = (btn.DataContext as BusLine);
+                    // Buttons bound to anything other than a BusLine do nothing and stay visible.
+                    if (bus != null)
+                    {
+                        bus.Save();
+                        btn.Visibility = Visibility.Collapsed;
+                    }
+                });
+        }
+    }
+}
