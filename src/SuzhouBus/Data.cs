@@ -2,9 +2,6 @@ using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace SuzhouBus
 {

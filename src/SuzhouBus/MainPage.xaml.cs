@@ -11,11 +11,9 @@ namespace SuzhouBus
     using System.Windows.Navigation;
     using Microsoft.Phone.Controls;
     using Microsoft.Phone.Shell;
-    using Microsoft.Phone.Tasks;
     using Microsoft.Xna.Framework.Media;
     using System.IO.IsolatedStorage;
     using SuzhouBus.DataService;
-    using System.Windows.Ink;
     /// <summary>
     /// Shows and hides the system tray progress indicator used while loading or deleting.
     /// </summary>

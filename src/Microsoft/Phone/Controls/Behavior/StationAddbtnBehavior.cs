@@ -5,7 +5,6 @@ using System.Windows.Interactivity;
 using System.Windows.Controls;
 using SuzhouBus;
 using SuzhouBus.DataService;
-using SuzhouBus.BusWebService;
 
 namespace Microsoft.Phone.Controls.Behavior
 {
