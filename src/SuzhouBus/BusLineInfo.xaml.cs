@@ -12,6 +12,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net.NetworkInformation;
 using Microsoft.Xna.Framework.Media;
+using SuzhouBus.DataService;
 
 namespace SuzhouBus
 {
@@ -135,6 +136,9 @@ namespace SuzhouBus
                                 }
                             }
                         }
+                        // The saved set is read first, so each item's btnAddTo_Loaded sees it.
+                        SavedStations = StationService.GetAll();
+                        stationListBox.ItemsSource = stationDict.Values.ToList();
                         Util.HideSystemTray();
                     }
                     else

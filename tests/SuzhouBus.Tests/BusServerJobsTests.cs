@@ -10,12 +10,6 @@ namespace SuzhouBus.Tests
 {
     public class BusServerJobsTests
     {
-        static string Search(string number)
-        {
-            Phone.Touch("type txtBusNum " + number);
-            return Phone.Touch("tap 查询");
-        }
-
         static string OpenLine(string href, string number) => Emulator.Run(() =>
         {
             Data.CurrentBusLine = new BusLine { Href = href, Number = number };
@@ -26,7 +20,7 @@ namespace SuzhouBus.Tests
         public void SearchListsEachDirectionWithItsEndsStationCountAndTimes()
         {
             Phone.Start();
-            var screen = Search("1");
+            var screen = Phone.Search("1");
             Assert.Contains("  - 1路 [收藏]\n    火车站  -  南门\n    6 05:30-22:00\n  - 1路 [收藏]\n    南门  -  火车站\n", screen);
             Assert.Contains("  - 10路 [收藏]\n    苏州乐园  -  火车站\n    7 06:00-21:00\n", screen);
             Assert.Contains("  - 18路 [收藏]\n    观前街  -  独墅湖\n    5 06:30-20:30\n", screen);
@@ -36,15 +30,15 @@ namespace SuzhouBus.Tests
         public void SearchSaysWhenTheLineIsUnknownOrTheServerIsBusy()
         {
             Phone.Start();
-            Assert.Contains("message: \n未查询到该线路信息\n", Search("99"));
-            Assert.Contains("message: \n服务器忙，请重试\n", Search(""));
+            Assert.Contains("message: \n未查询到该线路信息\n", Phone.Search("99"));
+            Assert.Contains("message: \n服务器忙，请重试\n", Phone.Search(""));
         }
 
         [Fact]
         public void TheLinePageShowsItsStationsOutlinesWhereABusIsAndRefreshesTheSameControls()
         {
             Phone.Start();
-            Search("1");
+            Phone.Search("1");
             var page = Phone.Touch("tap 1路");
             Assert.Contains("== BusLineInfo ==\n1路\n火车站 - 南门\n", page);
             Assert.Contains("火车站\n双击查询\n{Yellow} 人民路北\n08:01:10\n双击查询\n察院场\n双击查询\n", page);
@@ -63,7 +57,7 @@ namespace SuzhouBus.Tests
         public void DoubleTapShowsABusAtTheStationNoBusOrHowManyStationsBackItIs()
         {
             Phone.Start();
-            Search("1");
+            Phone.Search("1");
             Phone.Touch("tap 1路");
             Assert.Contains("{Yellow} 人民路北\n08:01:10\n即将入站\n", Phone.Touch("doubletap 人民路北"));
             Assert.Contains("火车站\n没有到站数\n", Phone.Touch("doubletap 火车站"));
@@ -79,7 +73,7 @@ namespace SuzhouBus.Tests
             Phone.Touch("tap 设置");
             Phone.Touch("tap 自动加载站点");
             Phone.Touch("back");
-            Search("1");
+            Phone.Search("1");
             var page = Phone.Touch("tap 1路");
             Assert.Contains("火车站\n没有到站数\n{Yellow} 人民路北\n08:01:10\n即将入站\n察院场\n1站\n", page);
             Assert.Equal(page, Phone.Touch("tap 刷新"));

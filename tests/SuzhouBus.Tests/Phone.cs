@@ -32,5 +32,11 @@ namespace SuzhouBus.Tests
         }
 
         public static string Touch(string touch) => Emulator.Touch(touch);
+
+        public static string Search(string number)
+        {
+            Touch("type txtBusNum " + number);
+            return Touch("tap 查询");
+        }
     }
 }
