@@ -24,7 +24,6 @@ namespace System.Windows.Controls
 
     public class TextBox : FrameworkElement
     {
-        public string Text { get; set; }
         public event RoutedEventHandler GotFocus;
         public void SelectAll() { }
     }

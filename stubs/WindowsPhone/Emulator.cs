@@ -75,8 +75,9 @@ namespace Microsoft.Phone
             switch (words[0])
             {
                 case "type":
-                    var box = frame.FindPage().FindName(words.Length > 1 ? words[1] : "") as AutoCompleteBox;
-                    if (box == null) throw new ArgumentException("no text box named " + rest);
+                    var name = words.Length > 1 ? words[1] : "";
+                    var box = frame.FindPage().FindName(name) as AutoCompleteBox;
+                    if (box == null) throw new ArgumentException("no text box named " + name);
                     return Run(() => TypeInto(box, string.Join(" ", words.Skip(2))));
                 case "tap":
                     return Run(Find(Tappable(frame.FindPage()), rest, n));
@@ -148,7 +149,7 @@ namespace Microsoft.Phone
                 else if (box != null)
                     foreach (var s in box.Suggestions.ToList()) yield return Target(4, new[] { s }, () => box.Text = s);
                 else if (list != null)
-                    foreach (var item in list.Containers.Where(c => c.Visibility == Visibility.Visible).ToList()) yield return Target(5, Texts(item), () => Select(list, item.DataContext));
+                    foreach (var item in Shown(list).ToList()) yield return Target(5, Texts(item), () => Select(list, item.DataContext));
             }
             foreach (ApplicationBarIconButton b in Bar(page)) yield return Target(1, new[] { b.Text }, b.OnClick);
         }
@@ -200,7 +201,9 @@ namespace Microsoft.Phone
 
         static List<string> Render(FrameworkElement e)
         {
-            var lines = Shown(e).SelectMany(Render).ToList();
+            var shown = Shown(e).ToList();
+            var children = shown.Select(Render).ToList();
+            var lines = children.SelectMany(l => l).ToList();
             var text = e as TextBlock;
             var box = e as AutoCompleteBox;
             var toggle = e as ToggleSwitch;
@@ -219,8 +222,9 @@ namespace Microsoft.Phone
             else if (list != null)
             {
                 var multi = list as MultiselectList;
-                lines = list.Containers.Where(c => c.Visibility == Visibility.Visible).SelectMany(c => Render(c).Select((l, i) =>
-                    (i > 0 ? "    " : multi != null && multi.IsSelectionEnabled ? (multi.SelectedItems.Contains(c.DataContext) ? "[x] " : "[ ] ") : "  - ") + l)).ToList();
+                lines = shown.Zip(children, (c, item) => item.Select((l, i) =>
+                    (i > 0 ? "    " : multi != null && multi.IsSelectionEnabled ? (multi.SelectedItems.Contains(c.DataContext) ? "[x] " : "[ ] ") : "  - ") + l))
+                    .SelectMany(l => l).ToList();
             }
             else if (stack != null && stack.Orientation == Orientation.Horizontal && lines.Any()) lines = new List<string> { string.Join(" ", lines) };
             else if (brush != null && brush.Color.A != 0 && lines.Any())
