@@ -188,11 +188,14 @@ namespace SuzhouBus
                     fileStream = isf.OpenFile(_strFileName, FileMode.Open, FileAccess.Read);
                     MediaLibrary mediaLibrary = new MediaLibrary();
                     mediaLibrary.SavePicture("SavedPicture.jpg", fileStream);
-                    fileStream.Close();
                 }
                 catch (Exception _e)
                 {
                     MessageBox.Show(_e.ToString());
+                }
+                finally
+                {
+                    fileStream.Close();
                 }
                 
 

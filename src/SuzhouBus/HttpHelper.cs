@@ -31,6 +31,7 @@ namespace SuzhouBus
                             error();
                         }
                         wc.DownloadStringCompleted -= dse;//取消操作
+                        wc.CancelAsync();
                         throw new DownloadStringAsyncTimeoutException(string.Format("获取数据超时,未能在{0}秒内完成,Url:{1}",timeoutSecond,address));
                     }
                 };
@@ -40,7 +41,19 @@ namespace SuzhouBus
                 // that stops the timeout from firing.
                 wc.DownloadStringCompleted += (sender, e) =>
                 {
-                    if (success != null)
+                    // Cancelled by the timeout, which has already called error.
+                    if (e.Cancelled)
+                    {
+                        return;
+                    }
+                    if (e.Error != null)
+                    {
+                        if (error != null)
+                        {
+                            error();
+                        }
+                    }
+                    else if (success != null)
                     {
                         success();
                     }

@@ -381,12 +381,14 @@ namespace SuzhouBus
 
                     MediaLibrary library = new MediaLibrary();
                     library.SavePicture("SavedPicture.jpg", fileStream);
-
-                    fileStream.Close();
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.ToString());
+                }
+                finally
+                {
+                    fileStream.Close();
                 }
 
                 MessageBox.Show("ListBox 截图成功保存到本地 \"TempJPEG.jpg\"");

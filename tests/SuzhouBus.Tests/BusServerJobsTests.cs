@@ -62,6 +62,13 @@ namespace SuzhouBus.Tests
             Assert.Contains("{Yellow} 人民路北\n08:01:10\n即将入站\n", Phone.Touch("doubletap 人民路北"));
             Assert.Contains("火车站\n没有到站数\n", Phone.Touch("doubletap 火车站"));
             Assert.Contains("乐桥\n2站\n", Phone.Touch("doubletap 乐桥"));
+            var proxy = WebRequest.DefaultWebProxy;
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)closed.LocalEndpoint).Port);
+            closed.Stop();
+            try { Assert.Contains("察院场\n查询失败，双击重试\n", Phone.Touch("doubletap 察院场")); }
+            finally { WebRequest.DefaultWebProxy = proxy; }
             OpenLine("/line.php?id=1&dir=up", "99路");
             Assert.Contains("乐桥\n查询失败，双击重试\n", Phone.Touch("doubletap 乐桥"));
         }
