@@ -10,19 +10,19 @@ namespace SuzhouBus
     public partial class App : Application
     {
         /// <summary>
-        /// The theme is read once from the PhoneLightThemeVisibility resource and cached in isLm
-        /// for the rest of the process.
+        /// The theme is read once from the PhoneLightThemeVisibility resource and cached in
+        /// isLightTheme for the rest of the process.
         /// </summary>
         public static bool IsLightTheme()
         {
-            if (!isLm.HasValue)
+            if (!isLightTheme.HasValue)
             {
-                Visibility visiblility = (Visibility)App.Current.Resources["PhoneLightThemeVisibility"];
-                isLm = visiblility == Visibility.Visible;
+                Visibility visibility = (Visibility)App.Current.Resources["PhoneLightThemeVisibility"];
+                isLightTheme = visibility == Visibility.Visible;
             }
-            return isLm.Value;
+            return isLightTheme.Value;
         }
-        private static bool? isLm = null;
+        private static bool? isLightTheme = null;
         
         public PhoneApplicationFrame RootFrame { get; private set; }
         public App()

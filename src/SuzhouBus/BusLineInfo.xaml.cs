@@ -212,8 +212,8 @@ namespace SuzhouBus
             {
                 // The add button stays hidden for any station whose id is already in
                 // SavedStations.
-                var xxx = SavedStations.Where(x => x.SId == station.SId);
-                if (xxx.Count() == 0)
+                var savedMatches = SavedStations.Where(x => x.SId == station.SId);
+                if (savedMatches.Count() == 0)
                 {
                     btn.Visibility = System.Windows.Visibility.Visible;
                 }

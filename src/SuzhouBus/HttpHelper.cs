@@ -18,13 +18,13 @@ namespace SuzhouBus
             WebClient wc = new WebClient();
             if (timeoutSecond > 0)
             {
-                bool sucess = false;
+                bool completed = false;
                 DispatcherTimer dispatcherTimer = new DispatcherTimer();
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 0, timeoutSecond);
                 dispatcherTimer.Tick += (sender, e) =>
                 {
                     dispatcherTimer.Stop();
-                    if (!sucess)
+                    if (!completed)
                     {
                         if (error!=null)
                         {
@@ -60,7 +60,7 @@ namespace SuzhouBus
                     // Without a timeout this handler is not attached, so the loading tray shown
                     // above is left for the caller to hide.
                     Util.HideSystemTray();
-                    sucess = true;
+                    completed = true;
                 };
             }
             

@@ -41,7 +41,7 @@ namespace SuzhouBus
         /// Loaded once per app run, when MainPage is first used; every "|"-separated entry from the
         /// resource file becomes an autocomplete suggestion for the line box.
         /// </summary>
-        static String[] stattions = ResourceStreamHelper.ReadFileText("/buslines.txt").Split('|');
+        static String[] busLineNumbers = ResourceStreamHelper.ReadFileText("/buslines.txt").Split('|');
         private AutoCompleteBox _txtBusNum;
         private ListBox _buslineListbox;
         private Pivot _mainPivot;
@@ -242,7 +242,7 @@ namespace SuzhouBus
             this._mainPivot = this.FindByName<Pivot>("mainPivot");
             this._mainPivot.SelectionChanged += new SelectionChangedEventHandler(_mainPivot_SelectionChanged);
             this._buslineListbox = this.FindByName<ListBox>("buslineListbox");
-            _txtBusNum.ItemsSource = stattions;
+            _txtBusNum.ItemsSource = busLineNumbers;
             this._buslineListbox.SelectionMode = SelectionMode.Single;
             this._buslineListbox.SelectionChanged += new SelectionChangedEventHandler(_buslineListbox_SelectionChanged);
 
@@ -306,7 +306,7 @@ namespace SuzhouBus
                     if (_e.Result.Length > 20)
                     {
                         List<BusLine> lineData = new List<BusLine>();
-                        List<String> lineData2 = new List<String>();
+                        List<String> lineHrefs = new List<String>();
                         var dataLines = _e.Result.Split('\n');
                         // Rows of 10 characters or fewer are skipped; each remaining row needs at
                         // least 7 "|"-separated fields, so a shorter row throws
@@ -323,14 +323,14 @@ namespace SuzhouBus
                             tmp.Times = colms[6];
                             tmp.LineEnd = colms[5];
                             lineData.Add(tmp);
-                            lineData2.Add(tmp.Href);
+                            lineHrefs.Add(tmp.Href);
                         }
 
                         if (lineData.Count > 0)
                         {
                             // Saved lines with the same hrefs are looked up so btnAddTo_Loaded can
                             // show the save button only on unsaved lines.
-                            this.savedBusLines = BusLineService.GetByHrefs(lineData2);
+                            this.savedBusLines = BusLineService.GetByHrefs(lineHrefs);
                         }
                         // The list is set after savedBusLines so each row's button check sees the
                         // current saved set.

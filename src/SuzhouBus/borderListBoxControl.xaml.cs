@@ -14,9 +14,9 @@ namespace SuzhouBus
 {
     public partial class borderListBoxControl : UserControl
     {
-        private static SolidColorBrush psb = new SolidColorBrush(Colors.Purple);
-        private static SolidColorBrush ysb = new SolidColorBrush(Colors.Yellow);
-        private static SolidColorBrush trans = new SolidColorBrush(Colors.Transparent);
+        private static SolidColorBrush purpleBrush = new SolidColorBrush(Colors.Purple);
+        private static SolidColorBrush yellowBrush = new SolidColorBrush(Colors.Yellow);
+        private static SolidColorBrush transparentBrush = new SolidColorBrush(Colors.Transparent);
         /// <summary>
         /// The theme is read once, when this type is first used, so a later theme change is not
         /// picked up.
@@ -43,16 +43,16 @@ namespace SuzhouBus
                     {
                         if (isLight)       //浅色主题
                         {
-                            borderListBox.BorderBrush = psb;
+                            borderListBox.BorderBrush = purpleBrush;
                         }
                         else              //深色主题
                         {
-                            borderListBox.BorderBrush = ysb;
+                            borderListBox.BorderBrush = yellowBrush;
                         }
                     }
                     else
                     {
-                        borderListBox.BorderBrush = trans;
+                        borderListBox.BorderBrush = transparentBrush;
                     }
                 });
             };
@@ -96,17 +96,17 @@ namespace SuzhouBus
                     stationNum.Text = "即将入站";
                     if (isLight)       //浅色主题
                     {
-                        borderListBox.BorderBrush = psb;
+                        borderListBox.BorderBrush = purpleBrush;
                     }
                     else              //深色主题
                     {
-                        borderListBox.BorderBrush = ysb;
+                        borderListBox.BorderBrush = yellowBrush;
                     }
                 }
                 else if (_e.Result == "-2")      //没有到站数
                 {
                     stationNum.Text = "没有到站数";
-                    borderListBox.BorderBrush = trans;
+                    borderListBox.BorderBrush = transparentBrush;
                 }
                 else
                 {
@@ -119,7 +119,7 @@ namespace SuzhouBus
                     {
                         stationNum.Text = "查询失败，双击重试";
                     }
-                    borderListBox.BorderBrush = trans;
+                    borderListBox.BorderBrush = transparentBrush;
 
                 }
             }

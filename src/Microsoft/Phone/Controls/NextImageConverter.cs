@@ -14,8 +14,8 @@ namespace Microsoft.Phone.Controls
         /// <summary>
         /// Both images are created once and shared by every binding that uses the converter.
         /// </summary>
-        private static ImageSource addLightThemeImage = new BitmapImage(new Uri("icons/appbar.next.rest.light.png", UriKind.Relative));
-        private static ImageSource addDarkThemeImage = new BitmapImage(new Uri("icons/appbar.next.rest.png", UriKind.Relative));
+        private static ImageSource nextLightThemeImage = new BitmapImage(new Uri("icons/appbar.next.rest.light.png", UriKind.Relative));
+        private static ImageSource nextDarkThemeImage = new BitmapImage(new Uri("icons/appbar.next.rest.png", UriKind.Relative));
 
         public NextImageConverter()
         {
@@ -23,7 +23,7 @@ namespace Microsoft.Phone.Controls
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return SuzhouBus.App.IsLightTheme() ? addLightThemeImage : addDarkThemeImage;
+            return SuzhouBus.App.IsLightTheme() ? nextLightThemeImage : nextDarkThemeImage;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
