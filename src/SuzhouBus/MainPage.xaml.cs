@@ -132,11 +132,9 @@ namespace SuzhouBus
             // on the UI thread is already applied.
             StationMsList.Dispatcher.BeginInvoke(() => {
                 Util.ShowLoadingSystemTray("正在删除，请稍候...");
-                Station tmp;
                 foreach (var item in StationMsList.SelectedItems)
                 {
-                    tmp = item as Station;
-                    StationService.Delete(tmp);
+                    StationService.Delete(item as Station);
                 }
                 // The list is reloaded from the store rather than trimmed in place, so it always
                 // matches what is saved.
@@ -149,11 +147,9 @@ namespace SuzhouBus
         {
             LineMsList.Dispatcher.BeginInvoke(() => {
                 Util.ShowLoadingSystemTray("正在删除，请稍候...");
-                BusLine tmp;
                 foreach (var item in LineMsList.SelectedItems)
                 {
-                    tmp = item as BusLine;
-                    BusLineService.Delete(tmp);
+                    BusLineService.Delete(item as BusLine);
                 }
                 LineMsList.ItemsSource = BusLineService.GetAll();
                 Util.HideSystemTray();
@@ -355,7 +351,7 @@ namespace SuzhouBus
         private void SavePic()
         {
             // Renders the whole page layout into a bitmap.
-            WriteableBitmap wBitmap = new WriteableBitmap(LayoutRoot, null as System.Windows.Media.Transform);
+            WriteableBitmap wBitmap = new WriteableBitmap(LayoutRoot, null);
          
             string outputFile = "TempJPEG.jpg";
 

@@ -6,8 +6,6 @@ using Microsoft.Phone.Shell;
 
 namespace SuzhouBus
 {
-    using Microsoft.Phone.Controls;
-
     public partial class Setting : PhoneApplicationPage
     {
         public Setting()

@@ -7,7 +7,6 @@ using Microsoft.Phone.Controls;
 using System.IO.IsolatedStorage;
 using System.Net.NetworkInformation;
 using Microsoft.Xna.Framework.Media;
-using System.Windows.Input;
 using System.Windows.Interactivity;
 
 namespace SuzhouBus
@@ -60,7 +59,6 @@ namespace SuzhouBus
 
         void borderListBoxControl_Loaded(object sender, RoutedEventArgs e)
         {
-            Station s = this.DataContext as Station;
             Dispatcher.BeginInvoke(() =>
             {
                 LoadStationInfo();

@@ -27,7 +27,7 @@ namespace Microsoft.Phone.Controls.Behavior
             // handler itself.
             btn.Dispatcher.BeginInvoke(() =>
                 {
-                    var bus = (btn.DataContext as BusLine);
+                    var bus = btn.DataContext as BusLine;
                     // Buttons bound to anything other than a BusLine do nothing and stay visible.
                     if (bus != null)
                     {

@@ -24,7 +24,7 @@ namespace Microsoft.Phone.Controls.Behavior
                 {
                     // The chosen line is stored before navigating, because the new page reads it
                     // in its constructor.
-                    Data.CurrentBusLine = btn.DataContext as BusLine;
+                    Data.CurrentBusLine = busline;
                     MainPage.Navigate("/BusLineInfo.xaml");  //切换页面
                 }
             });

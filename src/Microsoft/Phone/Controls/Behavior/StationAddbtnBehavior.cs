@@ -26,7 +26,7 @@ namespace Microsoft.Phone.Controls.Behavior
             // handler itself.
             btn.Dispatcher.BeginInvoke(() =>
                 {
-                    var sta = (btn.DataContext as Station);
+                    var sta = btn.DataContext as Station;
                     // Buttons bound to anything other than a Station do nothing and stay visible.
                     if (sta != null)
                     {
