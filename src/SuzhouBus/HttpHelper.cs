@@ -9,7 +9,7 @@ namespace SuzhouBus
     public static class HttpHelper
     {
         /// <param name="timeoutSecond">超时秒数，0则不启用这个功能</param>
-        public static void DownloadStringAsync(Uri address, DownloadStringCompletedEventHandler dse, int timeoutSecond=0,Action success=null,Action error=null)
+        public static void DownloadStringAsync(Uri address, DownloadStringCompletedEventHandler completedHandler, int timeoutSecond=0,Action success=null,Action error=null)
         {
             #region
             // 开始载入交通信息
@@ -30,15 +30,15 @@ namespace SuzhouBus
                         {
                             error();
                         }
-                        wc.DownloadStringCompleted -= dse;//取消操作
+                        wc.DownloadStringCompleted -= completedHandler;//取消操作
                         wc.CancelAsync();
                         throw new DownloadStringAsyncTimeoutException(string.Format("获取数据超时,未能在{0}秒内完成,Url:{1}",timeoutSecond,address));
                     }
                 };
                 dispatcherTimer.Start();
 
-                // Attached before dse, so on completion this handler runs first and sets the flag
-                // that stops the timeout from firing.
+                // Attached before completedHandler, so on completion this handler runs first and
+                // sets the flag that stops the timeout from firing.
                 wc.DownloadStringCompleted += (sender, e) =>
                 {
                     // Cancelled by the timeout, which has already called error.
@@ -65,7 +65,7 @@ namespace SuzhouBus
             }
             
             // The caller's handler reads e.Result, which throws if the request failed.
-            wc.DownloadStringCompleted += dse;
+            wc.DownloadStringCompleted += completedHandler;
             wc.DownloadStringAsync(address);
             #endregion
         }

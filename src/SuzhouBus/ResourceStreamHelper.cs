@@ -13,7 +13,7 @@ namespace SuzhouBus
         /// </summary>
         public static string ReadFileText(string fileName)
         {
-            string stationString;
+            string fileText;
 
             Uri uri = new Uri(String.Format("/SuzhouBus;component{0}", fileName), UriKind.Relative);
             // GetResourceStream returns null for a missing resource, so a wrong name fails here
@@ -22,10 +22,10 @@ namespace SuzhouBus
             {
                 using (StreamReader streamReader = new StreamReader(generalStream))
                 {
-                    stationString = streamReader.ReadToEnd();
+                    fileText = streamReader.ReadToEnd();
                 }
             }
-            return stationString;
+            return fileText;
         }
     }
 }
